@@ -24,9 +24,9 @@ namespace FIM.Extensions.Common.Library
         /// <summary>
         /// Opens a local runspace when host is null or empty, otherwise a WinRM runspace on port
         /// 5985 with the given credentials; the caller owns the returned runspace and must close
-        /// it.
+        /// it. authenticationMechanism names an AuthenticationMechanism (Default when empty).
         /// </summary>
-        public Runspace OpenRunSpace(string host, String user, SecureString password)
+        public Runspace OpenRunSpace(string host, String user, SecureString password, string authenticationMechanism = null)
         {
             // Remote shell  
             string shellUri = "http://schemas.microsoft.com/powershell/Microsoft.PowerShell";
@@ -57,7 +57,7 @@ namespace FIM.Extensions.Common.Library
             Uri brokerUri = new Uri(host);
 
             WSManConnectionInfo connectionInfo = new WSManConnectionInfo(brokerUri, shellUri, pSCred);
-            connectionInfo.AuthenticationMechanism = AuthenticationMechanism.Default;
+            connectionInfo.AuthenticationMechanism = string.IsNullOrEmpty(authenticationMechanism) ? AuthenticationMechanism.Default : (AuthenticationMechanism)Enum.Parse(typeof(AuthenticationMechanism), authenticationMechanism, true);
 
             rs = RunspaceFactory.CreateRunspace(connectionInfo);
             rs.Open();
@@ -77,14 +77,13 @@ namespace FIM.Extensions.Common.Library
             if (!string.IsNullOrEmpty(plugins))
             {
                 PowerShell powershell;
-                // Names are split on commas without trimming, so "A, B" asks for a snap-in called
-                // " B"; each snap-in gets its own PowerShell instance bound to the same runspace.
+                // Each snap-in gets its own PowerShell instance bound to the same runspace.
                 foreach(String plugin in plugins.Split(','))
                 {
                     powershell = PowerShell.Create();
                     powershell.Runspace = runspace;
                     powershell.AddCommand("Add-PSSnapin");
-                    powershell.AddParameter("name", plugin);
+                    powershell.AddParameter("name", plugin.Trim());
                     // Errors from Add-PSSnapin land in the discarded instance's error stream and
                     // are not reported.
                     powershell.Invoke();
@@ -153,10 +152,10 @@ namespace FIM.Extensions.Common.Library
                         return false;
                     }
                 }
-
-                // A success that only had warnings also clears errorMsg, dropping the warning
-                // text.
-                errorMsg = null;
+                else
+                {
+                    errorMsg = null;
+                }
 
                 return true;
 
@@ -187,8 +186,7 @@ namespace FIM.Extensions.Common.Library
             String lfilename = fileName;
             String directory = Utils.ExtensionsDirectory;
 
-            // The extension check is case-sensitive, so "run.PS1" becomes "run.PS1.ps1".
-            if (!lfilename.EndsWith(".ps1"))
+            if (!lfilename.EndsWith(".ps1", StringComparison.OrdinalIgnoreCase))
             {
                 lfilename = lfilename + ".ps1";
             }

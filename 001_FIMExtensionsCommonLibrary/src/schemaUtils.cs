@@ -21,10 +21,6 @@ namespace FIM.Extensions.Common.Library
         {
             string ObjType = null;
             object[] values = null;
-            string attributeName = null;
-            string dataType = null;
-            bool isAnchor = false;
-            bool isMultiValue = false;
 
             foreach (string key in hashtable.Keys)
             {
@@ -48,6 +44,10 @@ namespace FIM.Extensions.Common.Library
             SchemaType newType = SchemaType.Create(ObjType, false); // add new schema type
             foreach (object o in values)
             {
+                string attributeName = null;
+                string dataType = null;
+                bool isAnchor = false;
+                bool isMultiValue = false;
                 string[] splitted = o.ToString().Split(',');
                 foreach (string temp in splitted)
                 {
@@ -73,9 +73,7 @@ namespace FIM.Extensions.Common.Library
                             break;
                     }
                 }
-                // The flags and name are never reset between entries, so an entry without "anchor"
-                // or "multivalue" inherits the previous entry's settings; a first entry without
-                // "type" throws here.
+                // An entry without "type" throws here.
                 switch (dataType.ToLower())
                 {
                     case "string":
