@@ -1,7 +1,6 @@
 using FIM.Extensions.Common.Library;
 using Microsoft.ResourceManagement.Workflow.Activities;
 using Microsoft.ResourceManagement.WebServices.WSResourceManagement;
-using Microsoft.ResourceManagement.WebServices.WSTransfer;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -18,10 +17,6 @@ using System.Security.Principal;
 using System.Text.RegularExpressions;
 using System.Workflow.Activities;
 using System.Workflow.ComponentModel;
-using System.Workflow.ComponentModel.Design;
-using System.Workflow.ComponentModel.Compiler;
-using System.Workflow.ComponentModel.Serialization;
-using System.Workflow.Runtime;
 using System.Workflow.Activities.Rules;
 
 namespace FIMActivitiesLibrary
@@ -1205,9 +1200,9 @@ namespace FIMActivitiesLibrary
             impersonationContext = null;
             userHandle = IntPtr.Zero;
 
-            string ImpersonatedUser = "svcAccount";
-            string ImpersonatedDomain = "";
-            string ImpersonatedPassword = "<password>";
+            string ImpersonatedUser = RemoteUser.Split('\\').Last();
+            string ImpersonatedDomain = RemoteUser.Contains('\\') ? RemoteUser.Split('\\')[0] : "";
+            string ImpersonatedPassword = RemotePassword;
             
             try
             {
@@ -1260,6 +1255,16 @@ namespace FIMActivitiesLibrary
         [DllImport("kernel32.dll", CharSet = CharSet.Auto)]
         public static extern bool CloseHandle(IntPtr handle);
 
+        public enum LogonType
+        {
+            LOGON32_LOGON_BATCH = 4
+        }
+
+        public enum LogonProvider
+        {
+            LOGON32_PROVIDER_DEFAULT = 0
+        }
+
         #endregion Pinvoke support
         #endregion
 
@@ -1301,7 +1306,7 @@ namespace FIMActivitiesLibrary
                     object targetParameterObject = null;
 
                     // Output errors for not found target properties
-                    if (readResourceActivity1_Resource1 != null && readResourceActivity1_Resource1.ResourceProperties.ContainsKey(targetParameterName))
+                    if (readResourceActivity1_Resource1 != null && !readResourceActivity1_Resource1.ResourceProperties.ContainsKey(targetParameterName))
                     {
                         AddEventLogMessage("#Error: Target attribute " + targetParameterName + " is missing or incorrect spelled",2);
                     }

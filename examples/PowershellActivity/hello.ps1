@@ -1,0 +1,2 @@
+param($FirstName, $LastName)
+@{DisplayName = "$FirstName $LastName"}
