@@ -1,11 +1,16 @@
-// Example for FIMActivitiesLibrary: plays the FIM Service's part. It stores a Person and a Modify
-// request for it, runs a workflow holding a PowershellActivity that runs the script file named on
-// the command line, and prints the activity's log and the person's DisplayName afterwards.
+// Example for FIMActivitiesLibrary and WebUI. It plays the FIM Portal's part: creates the activity's
+// settings form, writes its HTML to PowershellActivitySettingsPart.html, fills it in and generates
+// the activity from it. Then the FIM Service's: it stores a Person and a Modify request for it,
+// runs a workflow holding that PowershellActivity, which runs the script file named on the command
+// line, and prints the activity's log and the person's DisplayName afterwards.
 // Usage: mono PowershellActivity.exe <script.ps1>
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Web.UI;
+using System.Web.UI.WebControls;
 using FIMActivitiesLibrary;
+using Microsoft.IdentityManagement.WebUI.Controls;
 using Microsoft.ResourceManagement.WebServices.WSResourceManagement;
 using Microsoft.ResourceManagement.Workflow.Activities;
 
@@ -26,30 +31,22 @@ static class Program
         var request = new RequestType { Operation = OperationType.Modify, Creator = Guid.NewGuid(), Target = person.ObjectID, TargetObjectType = "Person" };
         ResourceStore.Requests[request.ObjectID] = request;
 
-        var activity = new PowershellActivity
+        // The portal's part: create the settings form by its type name, render it, fill it in.
+        var part = (ActivitySettingsPart)Activator.CreateInstance(Type.GetType("WebUI.PowershellActivitySettingsPart, WebUI"));
+        using (var writer = new HtmlTextWriter(new StreamWriter("PowershellActivitySettingsPart.html")))
         {
-            enableActivity = true,
-            activityName = "Example",
-            PowershellCmdLetScript = "",
-            PowershellCmdLetFile = Path.GetFullPath(args[0]),
-            powershellCmdLetPlugins = "",
-            powershellParameters = "-FirstName [//Target/FirstName]" + Environment.NewLine + "-LastName [//Target/LastName]",
-            targetUpdateParameters = "-DisplayName [//Target/DisplayName]",
-            ActorID_Read = "",
-            ActorID_Update = "",
-            readTargetResourceIdParameter = "",
-            updateTargetResourceIdParameter = "",
-            RemoteServer = "",
-            RemoteUser = "",
-            RemotePassword = "",
-            PSCredentialUserName = "",
-            PSCredentialPassword = "",
-            loggingLevel = 3,
-            eventLogName = "",
-            ExecutionMode = "LocalExecutionAsFimService",
-            AuthenticationMechanism = "Default"
-        };
+            part.RenderControl(writer);
+        }
+        ((TextBox)part.FindControl("txtActivityName")).Text = "Example";
+        ((TextBox)part.FindControl("txtPowershellCmdLetScript")).Text = "";
+        ((TextBox)part.FindControl("txtPowershellCmdLetFile")).Text = Path.GetFullPath(args[0]);
+        ((TextBox)part.FindControl("txtPowershellParameters")).Text = "-FirstName [//Target/FirstName]" + Environment.NewLine + "-LastName [//Target/LastName]";
+        ((TextBox)part.FindControl("txtTargetUpdateParameters")).Text = "-DisplayName [//Target/DisplayName]";
+        ((DropDownList)part.FindControl("txtLoggingLevel")).SelectedIndex = 3;
+        ((DropDownList)part.FindControl("txtExecutionMode")).Text = "LocalExecutionAsFimService";
+
         var workflow = new SequentialWorkflow { ActorId = request.Creator, TargetId = person.ObjectID, RequestId = request.ObjectID };
+        var activity = (PowershellActivity)part.GenerateActivityOnWorkflow(workflow);
         workflow.Activities.Add(activity);
         workflow.Run();
 

@@ -5,8 +5,6 @@ using System.Workflow.ComponentModel;
 using System.Web.UI.WebControls;
 using Microsoft.ResourceManagement.Workflow.Activities;
 using System.Web.UI;
-using System.Workflow.ComponentModel.Serialization;
-using System.Workflow.ComponentModel.Compiler;
 using Microsoft.ResourceManagement.Workflow;
 using FIMActivitiesLibrary;
 
@@ -217,6 +215,7 @@ namespace WebUI
         public override void SwitchMode(ActivitySettingsPartMode mode)
         {
             bool readOnly = mode == ActivitySettingsPartMode.View;
+            SetTextBoxReadOnlyOption(txtActivityName, readOnly);
             SetTextBoxReadOnlyOption(txtTargetUpdateParameters, readOnly);
             SetTextBoxReadOnlyOption(txtReadTargetResourceIdParameter, readOnly);
             SetTextBoxReadOnlyOption(txtUpdateTargetResourceIdParameter, readOnly);

@@ -1,2 +1,0 @@
-param($FirstName, $LastName)
-@{DisplayName = "$FirstName $LastName"}
