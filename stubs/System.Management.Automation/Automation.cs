@@ -124,10 +124,6 @@ namespace System.Management.Automation
         /// </summary>
         public Collection<PSObject> Invoke()
         {
-            if (Runspace != null)
-            {
-                Runspace.CheckOpened();
-            }
             var job = new JObject { { "Commands", new JArray(commands) } };
             var startInfo = new ProcessStartInfo("pwsh", "-NoProfile -NonInteractive -File \"" + runnerFile.Value + "\"")
             {
@@ -235,23 +231,16 @@ namespace System.Management.Automation.Runspaces
         public WSManConnectionInfo(Uri uri, string shellUri, PSCredential credential)
         {
             ConnectionUri = uri;
-            ShellUri = shellUri;
-            Credential = credential;
         }
 
         public Uri ConnectionUri { get; private set; }
 
-        public string ShellUri { get; private set; }
-
-        public PSCredential Credential { get; private set; }
-
         public AuthenticationMechanism AuthenticationMechanism { get; set; }
     }
 
-    public sealed class Runspace : IDisposable
+    /// <summary>Holds no session: each Invoke runs in a process of its own.</summary>
+    public sealed class Runspace
     {
-        private bool opened;
-
         internal Runspace(WSManConnectionInfo connectionInfo)
         {
             ConnectionInfo = connectionInfo;
@@ -277,25 +266,10 @@ namespace System.Management.Automation.Runspaces
                     throw new RuntimeException("Connecting to remote server " + host + " failed with the following error message : The WinRM client cannot complete the operation within the time specified. Check if the machine name is valid and is reachable over the network.");
                 }
             }
-            opened = true;
         }
 
         public void Close()
         {
-            opened = false;
-        }
-
-        public void Dispose()
-        {
-            Close();
-        }
-
-        internal void CheckOpened()
-        {
-            if (!opened)
-            {
-                throw new InvalidOperationException("The runspace is not opened.");
-            }
         }
     }
 
