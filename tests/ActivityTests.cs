@@ -112,8 +112,8 @@ public class ActivityTests
     public void ParametersResolveFromRequestWorkflowDataEnvironmentAndCredentialsAndResultGoesToWorkflowData()
     {
         Environment.SetEnvironmentVariable("FIM_TEST_VALUE", "env-in");
-        PowershellActivity activity = Activity("param($Wf, $Req, $EnvValue, $Cred, $Flag, $Literal) @{Out = \"$Wf|$Req|$EnvValue|$($Cred.UserName)|$($Cred.GetNetworkCredential().Password)|$Flag|$Literal\"}",
-            "-Wf [//WorkflowData/Input]\n-Req [//RequestModify/Department]\n-EnvValue [//Environment/FIM_TEST_VALUE]\n-Cred [//Credentials/PSCredential]\n-Flag true\n-Literal 'some text'\n# -Ignored comment",
+        PowershellActivity activity = Activity("param($Wf, $Req, $EnvValue, $Cred, $Flag, $Literal, $First) @{Out = \"$Wf|$Req|$EnvValue|$($Cred.UserName)|$($Cred.GetNetworkCredential().Password)|$Flag|$Literal|$First\"}",
+            "-First [//Target/FirstName]\n-Wf [//WorkflowData/Input]\n-Req [//RequestModify/Department]\n-EnvValue [//Environment/FIM_TEST_VALUE]\n-Cred [//Credentials/PSCredential]\n-Flag true\n-Literal 'some text'\n# -Ignored comment",
             "-Out [//WorkflowData/Result]\n-Out [//WorkflowData/Input]");
         activity.PSCredentialUserName = "CONTOSO\\svc";
         activity.PSCredentialPassword = "pw";
@@ -121,10 +121,9 @@ public class ActivityTests
         SequentialWorkflow workflow = Run(activity, Person(), OperationType.Modify, new Dictionary<string, object> { { "Input", "wf-in" } },
             new UpdateRequestParameter("Department", UpdateMode.Modify, "Sales"));
 
-        const string expected = "wf-in|Sales|env-in|CONTOSO\\svc|pw|True|some text";
+        const string expected = "wf-in|Sales|env-in|CONTOSO\\svc|pw|True|some text|Ann";
         Assert.Equal(new object[] { expected }, workflow.WorkflowDictionary["Result"]);
         Assert.Equal(new object[] { expected, "wf-in" }, workflow.WorkflowDictionary["Input"]);
-        Assert.Contains("- No [//Target/*] specified in powershell parameters", activity.eventLogMessage);
     }
 
     [Fact]

@@ -1306,7 +1306,7 @@ namespace FIMActivitiesLibrary
                     object targetParameterObject = null;
 
                     // Output errors for not found target properties
-                    if (readResourceActivity1_Resource1 != null && !readResourceActivity1_Resource1.ResourceProperties.ContainsKey(targetParameterName))
+                    if (readResourceActivity1_Resource1 != null && targetParameterType.StartsWith("Target", StringComparison.OrdinalIgnoreCase) && !readResourceActivity1_Resource1.ResourceProperties.ContainsKey(targetParameterName))
                     {
                         AddEventLogMessage("#Error: Target attribute " + targetParameterName + " is missing or incorrect spelled",2);
                     }
