@@ -95,9 +95,9 @@ public class ActivityTests
     [Fact]
     public void MultiValuedTargetIsReadAsArrayAndInsertedRemovedAndSet()
     {
-        PowershellActivity activity = Activity("param($Proxies) @{Add='d'; Del=$Proxies[0]; Set=@('x','y'); Unknown='z'}",
+        PowershellActivity activity = Activity("param($Proxies) @{Add='d'; Del=$Proxies[0]; Set=@('x','y'); Unknown='z'; Clear=$null}",
             "-Proxies [//Target/ProxyAddresses]",
-            "-Add [//TargetInsert/ProxyAddresses]\n-Del [//TargetRemove/ProxyAddresses]\n-Set [//TargetSet/Roles]\n-Unknown [//Target/Nickname]");
+            "-Add [//TargetInsert/ProxyAddresses]\n-Del [//TargetRemove/ProxyAddresses]\n-Set [//TargetSet/Roles]\n-Unknown [//Target/Nickname]\n-Clear [//Target/FirstName]");
         ResourceType person = Person();
 
         Run(activity, person);
@@ -105,6 +105,7 @@ public class ActivityTests
         Assert.Equal(new object[] { "b", "c", "d" }, person["ProxyAddresses"]);
         Assert.Equal(new object[] { "x", "y" }, person["Roles"]);
         Assert.Null(person["Nickname"]);
+        Assert.Null(person["FirstName"]);
         Assert.Contains("#Error: Target attribute Nickname is missing or incorrect spelled", activity.eventLogMessage);
     }
 
@@ -113,7 +114,7 @@ public class ActivityTests
     {
         Environment.SetEnvironmentVariable("FIM_TEST_VALUE", "env-in");
         PowershellActivity activity = Activity("param($Wf, $Req, $EnvValue, $Cred, $Flag, $Literal, $First) @{Out = \"$Wf|$Req|$EnvValue|$($Cred.UserName)|$($Cred.GetNetworkCredential().Password)|$Flag|$Literal|$First\"}",
-            "-First [//Target/FirstName]\n-Wf [//WorkflowData/Input]\n-Req [//RequestModify/Department]\n-EnvValue [//Environment/FIM_TEST_VALUE]\n-Cred [//Credentials/PSCredential]\n-Flag true\n-Literal 'some text'\n# -Ignored comment",
+            "-First [//Target/FirstName]\n-Wf [//WorkflowData/Input]\n-Req [//RequestModify/Department]\n-EnvValue [//Environment/FIM_TEST_VALUE]\n-Cred [//Credentials/PSCredential]\n-Flag true\n-NameOnly\n-Literal 'some text'\n# -Ignored comment",
             "-Out [//WorkflowData/Result]\n-Out [//WorkflowData/Input]");
         activity.PSCredentialUserName = "CONTOSO\\svc";
         activity.PSCredentialPassword = "pw";
@@ -141,7 +142,7 @@ public class ActivityTests
     [Fact]
     public void DeleteRequestSkipsReadingTheTarget()
     {
-        PowershellActivity activity = Activity("param($Target) \"$Target\"", "-Target [//Operation/Target]");
+        PowershellActivity activity = Activity("param($Target, $First) \"$Target\"", "-Target [//Operation/Target]\n-First [//Target/FirstName]");
         ResourceType person = Person();
 
         Run(activity, person, OperationType.Delete);
@@ -190,16 +191,14 @@ public class ActivityTests
     }
 
     [Fact]
-    public void LocalExecutionAsUserLogsOnAsTheConfiguredUser()
+    public void LocalExecutionAsUserFailsWhenTheConfiguredUserCannotLogOn()
     {
-        PowershellActivity activity = Activity("@{Out='local'}", "", "-Out [//WorkflowData/Where]");
+        // There is no Windows logon here, so logging on as the user always fails.
+        PowershellActivity activity = Activity("throw 'must not run'");
         activity.ExecutionMode = "LocalExecutionAsUser";
         activity.RemoteUser = "CONTOSO\\svc";
         activity.RemotePassword = "pw";
 
-        SequentialWorkflow workflow = Run(activity, Person());
-
-        Assert.Contains("- Impersonate as : CONTOSO\\svc", activity.eventLogMessage);
-        Assert.Equal(new object[] { "local" }, workflow.WorkflowDictionary["Where"]);
+        AssertFails(activity, "- Failed to impersonate user : CONTOSO\\svc", "- Impersonate as : CONTOSO\\svc");
     }
 }

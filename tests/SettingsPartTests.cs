@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Xml.Linq;
@@ -22,6 +23,12 @@ public class SettingsPartTests
         new[] { "txtTargetResourceIdReadParameter", "readTargetResourceIdParameter" }, new[] { "txtTargetResourceIdParameter", "updateTargetResourceIdParameter" },
         new[] { "txteventLogName", "eventLogName" }
     };
+
+    /// <summary>The portal's page, without its server form.</summary>
+    private class PortalPage : Page
+    {
+        public override void VerifyRenderingInServerForm(Control control) { }
+    }
 
     /// <summary>The form, created by its type name as the portal does.</summary>
     private static ActivitySettingsPart Part()
@@ -114,6 +121,17 @@ public class SettingsPartTests
         ActivitySettingsPart part = Part();
         part.LoadActivitySettings(activity);
         AssertFilledIn(part);
+
+        // The portal shows the loaded form in its page; the password boxes must hold their values to post them back.
+        var page = new PortalPage();
+        page.Controls.Add(part);
+        var html = new StringWriter();
+        page.ProcessRequest(new HttpContext(new HttpRequest("", "http://localhost/", ""), new HttpResponse(html)));
+        XElement[] inputs = XDocument.Parse(html.ToString()).Descendants("input").ToArray();
+        foreach (string id in new[] { "txtRemotePassword", "txtPSCredentialPassword" })
+        {
+            Assert.Equal(id + " value", (string)inputs.Single(e => (string)e.Attribute("id") == "ctl00_" + id).Attribute("value"));
+        }
     }
 
     [Fact]

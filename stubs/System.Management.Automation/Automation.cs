@@ -271,6 +271,10 @@ namespace System.Management.Automation.Runspaces
         public void Close()
         {
         }
+
+        public void Dispose()
+        {
+        }
     }
 
     public static class RunspaceFactory

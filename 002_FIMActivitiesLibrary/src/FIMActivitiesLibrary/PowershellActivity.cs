@@ -839,7 +839,7 @@ namespace FIMActivitiesLibrary
                             {
                                 case "target":
                                 case "targetmodify":
-                                    if (readResourceActivity1_Resource1[resolvedValue[1]] != null)
+                                    if (readResourceActivity1_Resource1 != null && readResourceActivity1_Resource1[resolvedValue[1]] != null)
                                     {
                                         int MaxOccurs;
                                         MaxOccurs = readResourceActivity1_Resource1.ResourceProperties[resolvedValue[1]].MaxOccurs;
@@ -940,6 +940,12 @@ namespace FIMActivitiesLibrary
                     break;
                 case "LocalExecutionAsUser":
                     startImpersonating(RemoteUser, ref impersonationContext, ref userHandle);
+                    if (impersonationContext == null)
+                    {
+                        endImpersonating(ref impersonationContext, ref userHandle);
+                        WriteToEventLog_ExecuteCode(sender, e);
+                        throw new Exception("- Failed to impersonate user : " + RemoteUser);
+                    }
                     break;
                 case "RemoteExecutionAsUser":
                     try
@@ -960,7 +966,7 @@ namespace FIMActivitiesLibrary
                     catch (Exception ex)
                     {
                         AddEventLogMessage(ex.Message, 0);
-                        endImpersonating(impersonationContext, userHandle);
+                        endImpersonating(ref impersonationContext, ref userHandle);
                         WriteToEventLog_ExecuteCode(sender, e);
                         throw new Exception(ex.Message, ex.InnerException);
                     }
@@ -973,173 +979,185 @@ namespace FIMActivitiesLibrary
             PowerShell psSession = PowerShell.Create();
             psSession.Runspace = runspace;
 
-            // Add plugin modules if specified
-            if (IsValidTextLine(powershellCmdLetPlugins))
+            try
             {
-                powerShellUtils.AddPlugins(powershellCmdLetPlugins, ref runspace);
-            }
-
-            // Create powershell instance with runspace if not opened earlier for remote session
-            psSession = PowerShell.Create();
-            psSession.Runspace = runspace;
-
-            // Add script to powershell instance
-            psSession.AddScript(executePowershellScript);
-
-            // Add parameters to cmdlet
-            AddEventLogMessage(Environment.NewLine + "[Add PowerShell input parameters]",2);
-            foreach (string inputParameter in powershellParameters.Split(Environment.NewLine.ToCharArray(),StringSplitOptions.RemoveEmptyEntries))
-            {
-                string parameterName;
-                string parameterValue;
-                string parameterMatch = null;
-
-                ArrayList parameterList = new ArrayList();
-
-                // Trim text
-                parameterName = inputParameter.Trim(' ').TrimStart('-');
-                
-                if (IsValidTextLine(parameterName))
+                // Add plugin modules if specified
+                if (IsValidTextLine(powershellCmdLetPlugins))
                 {
-                    // Split the text into parameter attribute and value
-                    parameterMatch = parameterName.Split(' ')[0];
-                    parameterValue = parameterName.Remove(0, (parameterMatch.Length + 1));
-                    parameterList = new ArrayList();
+                    powerShellUtils.AddPlugins(powershellCmdLetPlugins, ref runspace);
+                }
 
-                    // Build parameters. Check if parameter value contain a resolveable reference
-                    switch (parameterValue.ToLower())
+                // Create powershell instance with runspace if not opened earlier for remote session
+                psSession.Dispose();
+                psSession = PowerShell.Create();
+                psSession.Runspace = runspace;
+
+                // Add script to powershell instance
+                psSession.AddScript(executePowershellScript);
+
+                // Add parameters to cmdlet
+                AddEventLogMessage(Environment.NewLine + "[Add PowerShell input parameters]",2);
+                foreach (string inputParameter in powershellParameters.Split(Environment.NewLine.ToCharArray(),StringSplitOptions.RemoveEmptyEntries))
+                {
+                    string parameterName;
+                    string parameterValue;
+                    string parameterMatch = null;
+
+                    ArrayList parameterList = new ArrayList();
+
+                    // Trim text
+                    parameterName = inputParameter.Trim(' ').TrimStart('-');
+                
+                    if (IsValidTextLine(parameterName))
                     {
-                        case "true":
-                        case "false":
-                            psSession.AddParameter(parameterMatch, Convert.ToBoolean(parameterValue));
-                            AddEventLogMessage("-" + parameterMatch + " = " + parameterValue, 2);
-                            continue;
+                        // Split the text into parameter attribute and value
+                        parameterMatch = parameterName.Split(' ')[0];
+                        parameterValue = parameterName.Remove(0, Math.Min(parameterMatch.Length + 1, parameterName.Length));
+                        parameterList = new ArrayList();
 
-                        case "[//credentials/pscredential]":
-                            // Convert Password to secure string
-                            SecureString SecurePassword = powerShellUtils.ConvertToSecureString(PSCredentialPassword);
-                            SecurePassword.MakeReadOnly();
+                        // Build parameters. Check if parameter value contain a resolveable reference
+                        switch (parameterValue.ToLower())
+                        {
+                            case "true":
+                            case "false":
+                                psSession.AddParameter(parameterMatch, Convert.ToBoolean(parameterValue));
+                                AddEventLogMessage("-" + parameterMatch + " = " + parameterValue, 2);
+                                continue;
 
-                            // Build PSCredential object and add to parameter
-                            PSCredential pscredential = new PSCredential(PSCredentialUserName, SecurePassword);
-                            psSession.AddParameter(parameterMatch, pscredential);
-                            AddEventLogMessage("-" + parameterMatch + " {PSCredential}", 2);
-                            continue;
+                            case "[//credentials/pscredential]":
+                                // Convert Password to secure string
+                                SecureString SecurePassword = powerShellUtils.ConvertToSecureString(PSCredentialPassword);
+                                SecurePassword.MakeReadOnly();
 
-                        case "[//credentials/remotepassword]":
-                            // Resolve RemotePassword
-                            if (requestDictionary.TryGetValue(parameterValue, out parameterList))
-                            {
-                                psSession.AddParameter(parameterMatch, parameterList[0]);
-                            }
-                            AddEventLogMessage("-" + parameterMatch + " {Is Present}", 2);
-                            continue;
+                                // Build PSCredential object and add to parameter
+                                PSCredential pscredential = new PSCredential(PSCredentialUserName, SecurePassword);
+                                psSession.AddParameter(parameterMatch, pscredential);
+                                AddEventLogMessage("-" + parameterMatch + " {PSCredential}", 2);
+                                continue;
 
-                        default:
-                            if (parameterRegEx.Match(parameterValue).Length > 0)
-                            {
+                            case "[//credentials/remotepassword]":
+                                // Resolve RemotePassword
                                 if (requestDictionary.TryGetValue(parameterValue, out parameterList))
                                 {
-                                    if (parameterList.Count > 1)
-                                        psSession.AddParameter(parameterMatch, parameterList.ToArray());
-                                    else
-                                        psSession.AddParameter(parameterMatch, parameterList[0]);
+                                    psSession.AddParameter(parameterMatch, parameterList[0]);
                                 }
-                            }
-                            else if (!String.IsNullOrEmpty(parameterValue))
-                            {
-                                psSession.AddParameter(parameterMatch, parameterValue.Trim('\"').Trim('\''));
-                                AddEventLogMessage("-" + parameterMatch + " = " + parameterValue.Trim('\"').Trim('\''), 2);
-                            }
-                            break;
-                    }
+                                AddEventLogMessage("-" + parameterMatch + " {Is Present}", 2);
+                                continue;
 
-                    // Failsafe logging of parameters read from dictionary
-                    if (parameterList != null)
-                    {
-                        foreach (string lmValue in parameterList)
-                        {
-                            AddEventLogMessage("-" + parameterMatch + " = " + lmValue, 2);
-                        }
-                    }
-                }
-            }
-
-            // Execute powershell cmdlet
-            AddEventLogMessage(Environment.NewLine + "[Execute powershell]",1);
-            ICollection<System.Management.Automation.PSObject> outputCollection = null;
-            string executionResult = null;
-            if (!powerShellUtils.ExecutePowershell(psSession, ref outputCollection, ref executionResult, false))
-            {
-                AddEventLogMessage("[Error], Command failed to execute : " + executionResult, 0);
-                endImpersonating(impersonationContext, userHandle);
-                WriteToEventLog_ExecuteCode(sender, e);
-                throw new Exception("- Powershell execution error : " + executionResult);
-            }
-            else
-            {
-                if (psSession.Streams.Warning.Count > 0)
-                {
-                    AddEventLogMessage("[Warning], Command executed with following warning" + psSession.Streams.Warning[0].Message + Environment.NewLine,0);
-                    EventLog.WriteEntry(eventLogSource + "." + activityName, eventLogMessage, EventLogEntryType.Warning, 2000);
-                }
-                else if (psSession.Streams.Error.Count > 0)
-                {
-                    AddEventLogMessage("[Error], Command executed with following error" + psSession.Streams.Error[0].Exception.Message + Environment.NewLine, 0);
-                    EventLog.WriteEntry(eventLogSource + "." + activityName, eventLogMessage, EventLogEntryType.Error, 3000);
-                }
-                else
-                    AddEventLogMessage("- Sucess: Command completed successfully ",1);
-
-                // Handle powershell execution time
-                TimeSpan activityExecutionTime = DateTime.Now.Subtract(ActionStartTime);
-                AddEventLogMessage("- Powershell execution time = " + activityExecutionTime.ToString(),1);
-
-                // Handle powershell command return value
-                if (outputCollection.Count > 0)
-                {
-                    if (outputCollection.Count == 1)
-                        AddEventLogMessage("- Powershell returned 1 PSObject",2);
-                    else if (outputCollection.Count > 1)
-                        AddEventLogMessage("[Warning] Powershell returned " + outputCollection.Count + " Powershell Objects, only first will be used, Check powershell script syntax.",2);
-
-                    // Check which object is a HashTable type
-                    foreach (PSObject psObject in outputCollection)
-                    {
-                        // Use first HashTable that are returned
-                        if (resultHashTable == null)
-                        {
-                            // Check object is a Hashtable
-                            if (psObject.BaseObject is Hashtable)
-                            {
-                                resultHashTable = (Hashtable)psObject.BaseObject;
+                            default:
+                                if (parameterRegEx.Match(parameterValue).Length > 0)
+                                {
+                                    if (requestDictionary.TryGetValue(parameterValue, out parameterList))
+                                    {
+                                        if (parameterList.Count > 1)
+                                            psSession.AddParameter(parameterMatch, parameterList.ToArray());
+                                        else
+                                            psSession.AddParameter(parameterMatch, parameterList[0]);
+                                    }
+                                }
+                                else if (!String.IsNullOrEmpty(parameterValue))
+                                {
+                                    psSession.AddParameter(parameterMatch, parameterValue.Trim('\"').Trim('\''));
+                                    AddEventLogMessage("-" + parameterMatch + " = " + parameterValue.Trim('\"').Trim('\''), 2);
+                                }
                                 break;
+                        }
+
+                        // Failsafe logging of parameters read from dictionary
+                        if (parameterList != null)
+                        {
+                            foreach (string lmValue in parameterList)
+                            {
+                                AddEventLogMessage("-" + parameterMatch + " = " + lmValue, 2);
                             }
-                            else
-                                AddEventLogMessage("{Warning}, returned PSObject is not a HashTable type, Skipping object",2);
                         }
                     }
+                }
 
-                    // Log input type to event log
-                    if (resultHashTable != null && resultHashTable.Keys.Count > 0)
-                    {
-                        AddEventLogMessage("- Returned " + resultHashTable.Keys.Count + " parameters",2);
-                        foreach (string functionParameterKey in resultHashTable.Keys)
-                            AddEventLogMessage(" {" + functionParameterKey + "}, Type=" + resultHashTable[functionParameterKey].GetType().ToString(),3);
-                    }
-                    
+                // Execute powershell cmdlet
+                AddEventLogMessage(Environment.NewLine + "[Execute powershell]",1);
+                ICollection<System.Management.Automation.PSObject> outputCollection = null;
+                string executionResult = null;
+                if (!powerShellUtils.ExecutePowershell(psSession, ref outputCollection, ref executionResult, false))
+                {
+                    AddEventLogMessage("[Error], Command failed to execute : " + executionResult, 0);
+                    endImpersonating(ref impersonationContext, ref userHandle);
+                    WriteToEventLog_ExecuteCode(sender, e);
+                    throw new Exception("- Powershell execution error : " + executionResult);
                 }
                 else
-                    resultHashTable = null; 
-                
-                // End impersonation
-                endImpersonating(impersonationContext, userHandle);
-                
-                if (loggingLevel >= 4)
                 {
-                    AddEventLogMessage("[Debug], Exit : executePowershell_ExecuteCode",0);
-                    WriteToEventLog_ExecuteCode(sender, e);
+                    if (psSession.Streams.Warning.Count > 0)
+                    {
+                        AddEventLogMessage("[Warning], Command executed with following warning" + psSession.Streams.Warning[0].Message + Environment.NewLine,0);
+                        EventLog.WriteEntry(eventLogSource + "." + activityName, eventLogMessage, EventLogEntryType.Warning, 2000);
+                    }
+                    else if (psSession.Streams.Error.Count > 0)
+                    {
+                        AddEventLogMessage("[Error], Command executed with following error" + psSession.Streams.Error[0].Exception.Message + Environment.NewLine, 0);
+                        EventLog.WriteEntry(eventLogSource + "." + activityName, eventLogMessage, EventLogEntryType.Error, 3000);
+                    }
+                    else
+                        AddEventLogMessage("- Sucess: Command completed successfully ",1);
+
+                    // Handle powershell execution time
+                    TimeSpan activityExecutionTime = DateTime.Now.Subtract(ActionStartTime);
+                    AddEventLogMessage("- Powershell execution time = " + activityExecutionTime.ToString(),1);
+
+                    // Handle powershell command return value
+                    if (outputCollection.Count > 0)
+                    {
+                        if (outputCollection.Count == 1)
+                            AddEventLogMessage("- Powershell returned 1 PSObject",2);
+                        else if (outputCollection.Count > 1)
+                            AddEventLogMessage("[Warning] Powershell returned " + outputCollection.Count + " Powershell Objects, only first will be used, Check powershell script syntax.",2);
+
+                        // Check which object is a HashTable type
+                        foreach (PSObject psObject in outputCollection)
+                        {
+                            // Use first HashTable that are returned
+                            if (resultHashTable == null)
+                            {
+                                // Check object is a Hashtable
+                                if (psObject.BaseObject is Hashtable)
+                                {
+                                    resultHashTable = (Hashtable)psObject.BaseObject;
+                                    break;
+                                }
+                                else
+                                    AddEventLogMessage("{Warning}, returned PSObject is not a HashTable type, Skipping object",2);
+                            }
+                        }
+
+                        // Log input type to event log
+                        if (resultHashTable != null && resultHashTable.Keys.Count > 0)
+                        {
+                            AddEventLogMessage("- Returned " + resultHashTable.Keys.Count + " parameters",2);
+                            foreach (string functionParameterKey in resultHashTable.Keys)
+                                AddEventLogMessage(" {" + functionParameterKey + "}, Type=" + Convert.ToString(resultHashTable[functionParameterKey] == null ? null : resultHashTable[functionParameterKey].GetType()),3);
+                        }
+                    
+                    }
+                    else
+                        resultHashTable = null; 
+                
+                    // End impersonation
+                    endImpersonating(ref impersonationContext, ref userHandle);
+                
+                    if (loggingLevel >= 4)
+                    {
+                        AddEventLogMessage("[Debug], Exit : executePowershell_ExecuteCode",0);
+                        WriteToEventLog_ExecuteCode(sender, e);
+                    }
                 }
+            }
+            finally
+            {
+                // Release the session and runspace, and end impersonation, on every path
+                psSession.Dispose();
+                if (runspace != null)
+                    runspace.Dispose();
+                endImpersonating(ref impersonationContext, ref userHandle);
             }
         }
         private void getPowershellCmdLetScript_ExecuteCode(object sender, EventArgs e)
@@ -1228,7 +1246,7 @@ namespace FIMActivitiesLibrary
                 AddEventLogMessage("# Error : " + ex.Message,0);
             }
         }
-        private void endImpersonating(WindowsImpersonationContext impersonationContext, IntPtr userHandle)
+        private void endImpersonating(ref WindowsImpersonationContext impersonationContext, ref IntPtr userHandle)
         {
             if (impersonationContext != null || userHandle != IntPtr.Zero)
             {
@@ -1239,6 +1257,8 @@ namespace FIMActivitiesLibrary
                     CloseHandle(userHandle);
 
                 AddEventLogMessage("- Exit impersonation, switched back to user : " + System.Security.Principal.WindowsIdentity.GetCurrent().Name,2);
+                impersonationContext = null;
+                userHandle = IntPtr.Zero;
             }
         }
 

@@ -231,6 +231,10 @@ namespace WebUI
             SetTextBoxReadOnlyOption(txtPSCredentialUserName, readOnly);
             SetTextBoxReadOnlyOption(txtPSCredentialPassword, readOnly);
             SetTextBoxReadOnlyOption(txteventLogName, readOnly);
+            ((CheckBox)this.FindControl(checkboxEnableActivity)).Enabled = !readOnly;
+            ((DropDownList)this.FindControl(txtExecutionMode)).Enabled = !readOnly;
+            ((DropDownList)this.FindControl(txtAuthenticationMechanism)).Enabled = !readOnly;
+            ((DropDownList)this.FindControl(txtLoggingLevel)).Enabled = !readOnly;
         }
 
         /// <summary>
@@ -350,6 +354,8 @@ namespace WebUI
             if (hideText)
             {
                 textBox.TextMode = TextBoxMode.Password;
+                // A password box renders no value of its own: render the stored one so that a post back keeps it
+                textBox.PreRender += (sender, e) => textBox.Attributes["value"] = textBox.Text;
             }
                 
 
