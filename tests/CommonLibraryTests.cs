@@ -105,28 +105,11 @@ public class CommonLibraryTests
     }
 
     [Fact]
-    public void AddPluginsAsksForEachTrimmedSnapInAndIgnoresItsErrors()
+    public void AddPluginsAsksForEachTrimmedSnapInAndReportsOneThatIsNotInstalled()
     {
-        // A pwsh in front of the real one records each job it is handed.
-        string directory = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
-        string log = Path.Combine(directory, "jobs.log");
-        string realPwsh = Environment.GetEnvironmentVariable("PATH").Split(':').Select(dir => Path.Combine(dir, "pwsh")).First(File.Exists);
-        File.WriteAllText(Path.Combine(directory, "pwsh"), "#!/bin/sh\ntee -a '" + log + "' | '" + realPwsh + "' \"$@\"\n");
-        System.Diagnostics.Process.Start("chmod", "+x " + directory + "/pwsh").WaitForExit();
-        string path = Environment.GetEnvironmentVariable("PATH");
         Runspace runspace = utils.OpenRunSpace(null, null, null);
-        try
-        {
-            Environment.SetEnvironmentVariable("PATH", directory + ":" + path);
-            utils.AddPlugins("SnapA, SnapB", ref runspace);
-        }
-        finally
-        {
-            Environment.SetEnvironmentVariable("PATH", path);
-        }
-        string jobs = File.ReadAllText(log);
-        Assert.Contains("\"Value\":\"SnapA\"", jobs);
-        Assert.Contains("\"Value\":\"SnapB\"", jobs);
+        Exception error = Assert.ThrowsAny<Exception>(() => utils.AddPlugins(" SnapA, SnapB", ref runspace));
+        Assert.Equal("The Windows PowerShell snap-in 'SnapA' is not installed on this computer.", error.Message);
     }
 
     [Fact]

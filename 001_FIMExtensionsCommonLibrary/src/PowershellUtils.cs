@@ -23,8 +23,9 @@ namespace FIM.Extensions.Common.Library
 
         /// <summary>
         /// Opens a local runspace when host is null or empty, otherwise a WinRM runspace on port
-        /// 5985 with the given credentials; the caller owns the returned runspace and must close
-        /// it. authenticationMechanism names an AuthenticationMechanism (Default when empty).
+        /// 5985 (5986 for https) unless the host names its own, with the given credentials; the
+        /// caller owns the returned runspace and must close it. authenticationMechanism names an
+        /// AuthenticationMechanism (Default when empty).
         /// </summary>
         public Runspace OpenRunSpace(string host, String user, SecureString password, string authenticationMechanism = null)
         {
@@ -43,10 +44,14 @@ namespace FIM.Extensions.Common.Library
 
             PSCredential pSCred = this.CreatePSCredential(user, password);
 
-            // append :5985/WSman if not already :port
-            if (!host.ToLower().EndsWith(":5985/wsman"))
+            // append /WSman, and before it :5985 (:5986 for https) if the host names no port of its own
+            if (!host.ToLower().EndsWith("/wsman"))
             {
-                host += ":5985/wsman";
+                if (host.LastIndexOf(':') <= host.IndexOf("//"))
+                {
+                    host += host.ToLower().StartsWith("https://") ? ":5986" : ":5985";
+                }
+                host += "/wsman";
             }
             if (!host.ToLower().StartsWith("http://") && !host.StartsWith("https://"))
             {
@@ -60,7 +65,15 @@ namespace FIM.Extensions.Common.Library
             connectionInfo.AuthenticationMechanism = string.IsNullOrEmpty(authenticationMechanism) ? AuthenticationMechanism.Default : (AuthenticationMechanism)Enum.Parse(typeof(AuthenticationMechanism), authenticationMechanism, true);
 
             rs = RunspaceFactory.CreateRunspace(connectionInfo);
-            rs.Open();
+            try
+            {
+                rs.Open();
+            }
+            catch
+            {
+                rs.Dispose();
+                throw;
+            }
             return rs;
         }
 
@@ -84,10 +97,14 @@ namespace FIM.Extensions.Common.Library
                     powershell.Runspace = runspace;
                     powershell.AddCommand("Add-PSSnapin");
                     powershell.AddParameter("name", plugin.Trim());
-                    // Errors from Add-PSSnapin land in the discarded instance's error stream and
-                    // are not reported.
                     powershell.Invoke();
+                    Exception error = powershell.Streams.Error.Count > 0 ? powershell.Streams.Error[0].Exception : null;
                     powershell.Dispose();
+                    // A snap-in that fails to load (one not installed) stops here with its error.
+                    if (error != null)
+                    {
+                        throw error;
+                    }
                 }
 
             }

@@ -18,31 +18,32 @@ namespace FIM.Extensions.Common.Library
             try
             {
                 //Create the ping object
-                Ping pingSender = new Ping();
+                using (Ping pingSender = new Ping())
+                {
+                    //Create the ping options
+                    PingOptions options = new PingOptions();
 
-                //Create the ping options
-                PingOptions options = new PingOptions();
+                    //Don't fragment the packet
+                    options.DontFragment = true;
 
-                //Don't fragment the packet
-                options.DontFragment = true;
+                    //Create a buffer of 32 bytes of data to be transmitted.
+                    string data = "aaaaaaaaaaaaaaaaaaaaaaaaaaaaaaaa";
+                    byte[] buffer = System.Text.Encoding.ASCII.GetBytes(data);
 
-                //Create a buffer of 32 bytes of data to be transmitted.
-                string data = "aaaaaaaaaaaaaaaaaaaaaaaaaaaaaaaa";
-                byte[] buffer = System.Text.Encoding.ASCII.GetBytes(data);
+                    // Wait milliseconds for a reply.
+                    int timeout = 120;
 
-                // Wait milliseconds for a reply.
-                int timeout = 120;
-
-                //Send the ping and store the reply.  
-                PingReply reply = pingSender.Send(args, timeout, buffer, options);
+                    //Send the ping and store the reply.  
+                    PingReply reply = pingSender.Send(args, timeout, buffer, options);
                 
-                if (reply.Status == IPStatus.Success)
-                {
-                    return (true);
-                }
-                else
-                {
-                    return(false);
+                    if (reply.Status == IPStatus.Success)
+                    {
+                        return (true);
+                    }
+                    else
+                    {
+                        return(false);
+                    }
                 }
             }
             catch (Exception) // if there is no network, the host is unknown, etc.
