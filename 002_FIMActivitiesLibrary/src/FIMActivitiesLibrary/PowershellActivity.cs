@@ -537,7 +537,7 @@ namespace FIMActivitiesLibrary
             }
                 
 
-            guidMatchText = guidRegEx.Match(UnresolvedID).Value.ToString();
+            guidMatchText = guidRegEx.Match(UnresolvedID).Value;
             // Try to resolve guid incase guid is specified
             if (!String.IsNullOrEmpty(guidMatchText))
             {
@@ -551,7 +551,7 @@ namespace FIMActivitiesLibrary
                 valueList = ResolveRequestParameter(UnresolvedID);
                 if (valueList != null && valueList.Count > 0)
                 {
-                    guidText = guidRegEx.Match(valueList[0].ToString()).Value.ToString();
+                    guidText = guidRegEx.Match(valueList[0].ToString()).Value;
                 }
                 
                 // check if guid was resolved from the request parameters
@@ -610,8 +610,8 @@ namespace FIMActivitiesLibrary
                     // Add each entry to request dictionary
                     foreach (Object wfDataObj in splitWFData)
                     {
-                        AddEventLogMessage("- Add requestParameter [//WorkflowData/" + wfData.Key.ToString() + "] = " + wfDataObj.ToString(),2);
-                        UpdateDictionary("[//WorkflowData/" + wfData.Key.ToString() + "]", wfDataObj.ToString());
+                        AddEventLogMessage("- Add requestParameter [//WorkflowData/" + wfData.Key + "] = " + wfDataObj.ToString(),2);
+                        UpdateDictionary("[//WorkflowData/" + wfData.Key + "]", wfDataObj.ToString());
                     }
                 }
             }
@@ -777,7 +777,7 @@ namespace FIMActivitiesLibrary
             }
 
             // Resolve config
-            UpdateDictionary("[//Config/LogLevel]", loggingLevel.ToString().ToString());
+            UpdateDictionary("[//Config/LogLevel]", loggingLevel.ToString());
             if (IsValidTextLine(activityName))
                 UpdateDictionary("[//Config/ActivityName]", activityName);
 
@@ -1134,7 +1134,7 @@ namespace FIMActivitiesLibrary
                         {
                             AddEventLogMessage("- Returned " + resultHashTable.Keys.Count + " parameters",2);
                             foreach (string functionParameterKey in resultHashTable.Keys)
-                                AddEventLogMessage(" {" + functionParameterKey + "}, Type=" + Convert.ToString(resultHashTable[functionParameterKey] == null ? null : resultHashTable[functionParameterKey].GetType()),3);
+                                AddEventLogMessage(" {" + functionParameterKey + "}, Type=" + Convert.ToString(resultHashTable[functionParameterKey]?.GetType()),3);
                         }
                     
                     }
@@ -1408,7 +1408,7 @@ namespace FIMActivitiesLibrary
                 updateResourceActivity1_UpdateParameters1 = updateParametersList.ToArray();
                 AddEventLogMessage("- Add following UpdateRequestParameter(s)",2);
                 foreach (UpdateRequestParameter updateParameterObject in updateResourceActivity1_UpdateParameters1)
-                    AddEventLogMessage(updateParameterObject.Mode.ToString() + " " + Convert.ToString(updateParameterObject.Value) + " on attribute:" + updateParameterObject.PropertyName.ToString(),2);
+                    AddEventLogMessage(updateParameterObject.Mode.ToString() + " " + Convert.ToString(updateParameterObject.Value) + " on attribute:" + updateParameterObject.PropertyName,2);
             }
 
             // Run activity
