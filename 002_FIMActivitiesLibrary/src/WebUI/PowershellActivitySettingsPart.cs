@@ -303,7 +303,7 @@ namespace WebUI
         /// <summary>
         /// Add checkbox table row
         /// </summary>
-        private TableRow AddCheckBox(string lableText, string controlID, int with, bool value, string ToolTip)
+        private TableRow AddCheckBox(string labelText, string controlID, int width, bool value, string toolTip)
         {
             TableRow row = new TableRow();
             TableCell cellLabel = new TableCell();
@@ -312,14 +312,14 @@ namespace WebUI
             CheckBox checkBox = new CheckBox();
 
             // add the tooltip
-            if (ToolTip != null)
+            if (toolTip != null)
             {
-                cellContent.ToolTip = ToolTip;
+                cellContent.ToolTip = toolTip;
             }
 
             // set up the first cell, the lable with control name
             cellLabel.HorizontalAlign = HorizontalAlign.Left;
-            label.Text = lableText;
+            label.Text = labelText;
             label.CssClass = LabelCssClass;
             cellLabel.Controls.Add(label);
 
@@ -327,7 +327,7 @@ namespace WebUI
             checkBox.ID = controlID;
             checkBox.CssClass = TextBoxCssClass;
             checkBox.Checked = value;
-            checkBox.Width = with;
+            checkBox.Width = width;
             cellContent.Controls.Add(checkBox);
 
             row.Cells.Add(cellLabel);
@@ -478,7 +478,7 @@ namespace WebUI
         private string GetDropDownListText(string textBoxID)
         {
             DropDownList dropDownList = (DropDownList)this.FindControl(textBoxID);
-            return dropDownList.Text ?? null; 
+            return dropDownList.Text;
         }
 
         /// <summary>
