@@ -987,11 +987,6 @@ namespace FIMActivitiesLibrary
                     powerShellUtils.AddPlugins(powershellCmdLetPlugins, ref runspace);
                 }
 
-                // Create powershell instance with runspace if not opened earlier for remote session
-                psSession.Dispose();
-                psSession = PowerShell.Create();
-                psSession.Runspace = runspace;
-
                 // Add script to powershell instance
                 psSession.AddScript(executePowershellScript);
 
